@@ -46,6 +46,7 @@ public class LevelManager : MonoBehaviour
 
     public void InitGame()
     {
+        _currentTime = int.Parse(LevelUI.Instance.CountDown.text);
         _countDownStarted = true;
     }
 

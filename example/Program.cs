@@ -123,12 +123,12 @@ public static class Scenes
     public static void Command(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        float[] numbers = words.Skip(1).Select(x => float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out float n) ? n : float.NaN).ToArray();
+        float[] numbers = words.Skip(1).Select(x => float.TryParse(x, CultureInfo.InvariantCulture, out float n) ? n : float.NaN).ToArray();
         LevelUI ui = LevelManager.CurrentLevel ? LevelUI.Instance : null;
         bool paused = ui && ui.Pause.gameObject.activeSelf, ended = ui && ui.EndGame.gameObject.activeSelf;
         bool playing = ui && PlayerController.Instance.enabled;
         GameObject point = ui ? GameObject.FindGameObjectsWithTag("Point").FirstOrDefault() : null;
-        LevelButton tile = MainMenu.Instance && numbers.Length == 1 && numbers[0] >= 1 && numbers[0] <= Tiles ? MainMenu.Instance.Levels[(int)numbers[0] - 1] : null;
+        LevelButton tile = MainMenu.Instance ? MainMenu.Instance.Levels.ElementAtOrDefault((int)numbers.FirstOrDefault() - 1) : null;
         switch (words.FirstOrDefault())
         {
             case null:
@@ -145,7 +145,7 @@ public static class Scenes
             case "start" when ui:
                 LevelManager.CurrentLevel.InitGame();
                 break;
-            case "wait" when numbers.Length == 1 && numbers[0] >= 0:
+            case "wait" when numbers.FirstOrDefault() > 0:
                 Wait(numbers[0]);
                 break;
             case "point" when playing && point:
@@ -197,8 +197,7 @@ public static class Scenes
                 _tween = -1;
                 break;
             default:
-                bool known = words.Length > 0 && Commands.Split(", ").Any(x => x.Split(' ')[0] == words[0]);
-                Console.WriteLine(known ? "not on screen now" : $"commands: {Commands}");
+                Console.WriteLine($"not a command, or not on screen now; commands: {Commands}");
                 break;
         }
     }

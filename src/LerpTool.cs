@@ -100,7 +100,6 @@ public class LerpTool : MonoBehaviour
             if(itm.CurrentLerpTime > itm.LerpTime)
             {
                 _toRemove.Add(itm);
-                continue;
             }
             float t = itm.CurrentLerpTime / itm.LerpTime;
             if (itm.Smoothed)

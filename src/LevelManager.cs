@@ -170,13 +170,13 @@ public class LevelManager : MonoBehaviour
 
         if (won)
         {
-            // Levels 11, 22, ... close a chapter. Level 11 gives c=2 and unlocks chapter index 1;
-            // level 22 unlocks index 2. Level 33 gives c=4, which exceeds ChaptersAmount, so
+            // Levels 11, 23, ... close a chapter. Level 11 gives c=2 and unlocks chapter index 1;
+            // level 23 unlocks index 2. Level 35 gives c=4, which exceeds ChaptersAmount, so
             // nothing changes.
-            bool chapter = Level % 11 == 0 && Level != 0;
+            bool chapter = (Level + 1) % 12 == 0;
             if (chapter)
             {
-                int c = (Level / 11)+1;
+                int c = ((Level + 1) / 12)+1;
                 if (c <= ChaptersAmount && GameSaver.CurrentSave.UnlockedChapters < c - 1)
                 {
                     GameSaver.CurrentSave.UnlockedChapters = c - 1;
@@ -195,8 +195,8 @@ public class LevelManager : MonoBehaviour
             AchievementsCheck(stars);
         }
 
-        // In endless mode points are added whether the run was won or not.
-        if (PlayerController.Instance.mode == GameMode.endless)
+        // In endless mode a lost run adds its points too; a win added them above.
+        if (!won && PlayerController.Instance.mode == GameMode.endless)
         {
             GameSaver.CurrentSave.Points += _currentPoints;
             GameSaver.Save();

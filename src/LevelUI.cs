@@ -40,6 +40,8 @@ public class LevelUI : MonoBehaviour
     [Header("Buttons")]
     public Button[] Buttons;
 
+    private bool _paused;
+
     private void Awake()
     {
         Instance = this;
@@ -70,11 +72,13 @@ public class LevelUI : MonoBehaviour
     public void PauseGame()
     {
         Pause.gameObject.SetActive(true);
+        _paused = true;
         StartCoroutine(WaitForPause());
     }
 
     public void UnpauseGame()
     {
+        _paused = false;
         Time.timeScale = 1f;
         Pause.Play("GUI_WindowOut");
         StartCoroutine(WaitForUnpause());
@@ -86,6 +90,7 @@ public class LevelUI : MonoBehaviour
     /// </summary>
     public void Restart()
     {
+        _paused = false;
         Time.timeScale = 1f;
         PlayerController.Instance.DisablePlayer();
         Pause.Play("GUI_WindowOut");
@@ -96,13 +101,13 @@ public class LevelUI : MonoBehaviour
     public void NextLevel()
     {
         int currentLevel = LevelManager.CurrentLevel.Level;
-        // The last level and chapter-closing levels (11, 22, ...) return to the menu instead of
+        // The last level and chapter-closing levels (11, 23, ...) return to the menu instead of
         // loading the next scene.
         if (currentLevel == LevelManager.LevelsAmount - 1)
         {
             BackToMenu(false);
         }
-        else if(currentLevel % 11 == 0 && currentLevel !=0)
+        else if((currentLevel + 1) % 12 == 0)
         {
             BackToMenu(false);
         }
@@ -121,6 +126,7 @@ public class LevelUI : MonoBehaviour
 
     public void BackToMenu(bool characters)
     {
+        _paused = false;
         Time.timeScale = 1f;
         PlayerController.Instance.DisablePlayer();
         Pause.Play("GUI_WindowOut");
@@ -198,7 +204,11 @@ public class LevelUI : MonoBehaviour
     private IEnumerator WaitForPause()
     {
         yield return new WaitForSeconds(0.5f);
-        Time.timeScale = 0f;
+        // A resume, restart or menu tap within the 0.5 s cancels the pause.
+        if (_paused)
+        {
+            Time.timeScale = 0f;
+        }
     }
 
     private IEnumerator WaitForUnpause()

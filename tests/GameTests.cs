@@ -107,6 +107,12 @@ public class GameTests
         Assert.False(Scenes.NextButton.gameObject.activeSelf);
         Assert.Equal(0, GameSaver.CurrentSave.LevelsData[1]);
         Assert.Equal(4, GameSaver.CurrentSave.Points);
+        Scenes.Endless = true;
+        Play(1);
+        Scenes.Wait(3.5f);
+        LevelManager.CurrentLevel.AddPoint();
+        LevelManager.CurrentLevel.EndGame(true);
+        Assert.Equal(5, GameSaver.CurrentSave.Points);
     }
 
     [Fact]
@@ -140,6 +146,10 @@ public class GameTests
         Assert.False(ui.Pause.gameObject.activeSelf);
         Scenes.Wait(1f);
         Assert.NotEqual(shown, ui.TimeDisplay.text);
+        ui.PauseGame();
+        ui.UnpauseGame();
+        Scenes.Wait(0.6f);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
@@ -148,6 +158,8 @@ public class GameTests
         Begin(36, 1);
         Play(0);
         LevelManager first = LevelManager.CurrentLevel;
+        LevelUI.Instance.PauseGame();
+        Scenes.Wait(0.2f);
         LevelUI.Instance.Restart();
         Scenes.Wait(0.6f);
         Assert.Equal(1, Scene);
@@ -226,7 +238,7 @@ public class GameTests
         LevelManager.CurrentLevel.EndGame(true);
         Assert.Equal(1, GameSaver.CurrentSave.UnlockedChapters);
         GameSaver.CurrentSave.UnlockedChapters = 2;
-        Play(33);
+        Play(35);
         LevelManager.CurrentLevel.EndGame(true);
         Assert.Equal(2, GameSaver.CurrentSave.UnlockedChapters);
     }

@@ -59,12 +59,12 @@ public class LerpTool : MonoBehaviour
     /// </summary>
     public static void StopLerp(int ID)
     {
-        LerpToolItem l = Instance._lerps.FirstOrDefault(x => x.ID == ID);
-        if(l == null)
+        LerpToolItem lerp = Instance._lerps.FirstOrDefault(x => x.ID == ID);
+        if(lerp == null)
         {
             return;
         }
-        Instance._lerps.Remove(l);
+        Instance._lerps.Remove(lerp);
     }
 
     private static void StopLerp(LerpToolItem lerp)

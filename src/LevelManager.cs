@@ -73,7 +73,7 @@ public class LevelManager : MonoBehaviour
                 int currentTime = (int)_currentTime;
 
                 // CountDown text must stay an integer while counting, or int.Parse throws.
-                int text = int.Parse(LevelUI.Instance.CountDown.text);
+                int shownTime = int.Parse(LevelUI.Instance.CountDown.text);
 
                 if(_currentTime < -1)
                 {
@@ -81,7 +81,7 @@ public class LevelManager : MonoBehaviour
                     return;
                 }
 
-                if (currentTime != text)
+                if (currentTime != shownTime)
                 {
                     DisplayText(currentTime.ToString());
                 }
@@ -170,16 +170,16 @@ public class LevelManager : MonoBehaviour
 
         if (won)
         {
-            // Levels 11, 23, ... close a chapter. Level 11 gives c=2 and unlocks chapter index 1;
-            // level 23 unlocks index 2. Level 35 gives c=4, which exceeds ChaptersAmount, so
-            // nothing changes.
+            // Levels 11, 23, ... close a chapter. Level 11 gives nextChapter=2 and unlocks chapter
+            // index 1; level 23 unlocks index 2. Level 35 gives nextChapter=4, which exceeds
+            // ChaptersAmount, so nothing changes.
             bool chapter = (Level + 1) % 12 == 0;
             if (chapter)
             {
-                int c = ((Level + 1) / 12)+1;
-                if (c <= ChaptersAmount && GameSaver.CurrentSave.UnlockedChapters < c - 1)
+                int nextChapter = ((Level + 1) / 12)+1;
+                if (nextChapter <= ChaptersAmount && GameSaver.CurrentSave.UnlockedChapters < nextChapter - 1)
                 {
-                    GameSaver.CurrentSave.UnlockedChapters = c - 1;
+                    GameSaver.CurrentSave.UnlockedChapters = nextChapter - 1;
                 }
             }
 

@@ -162,16 +162,16 @@ public class LevelUI : MonoBehaviour
     /// </summary>
     public static string ToClockTime(int t)
     {
-        int s = t / 60;
-        int ms = t % 60;
+        int minutes = t / 60;
+        int seconds = t % 60;
 
-        string mins = s.ToString();
-        string sec = ms.ToString();
-        if (s < 10)
+        string mins = minutes.ToString();
+        string sec = seconds.ToString();
+        if (minutes < 10)
         {
-            mins = $"0{s}";
+            mins = $"0{minutes}";
         }
-        if (ms < 10)
+        if (seconds < 10)
         {
             sec = $"0{sec}";
         }

@@ -106,7 +106,7 @@ public class LerpTool : MonoBehaviour
             {
                 // Smootherstep 6t^5-15t^4+10t^3: it keeps 0 at 0, 0.5 at 0.5 and 1 at 1, and has
                 // zero speed at both ends.
-                t = (1 * t * t * t * (t * (6f * t - 15f) + 10f));
+                t = t * t * t * (t * (6f * t - 15f) + 10f);
             }
             itm.Transform.position = Vector3.Lerp(itm.Start, itm.End, t);
         }

@@ -173,8 +173,7 @@ public class LevelManager : MonoBehaviour
             // Levels 11, 23, ... close a chapter. Level 11 gives nextChapter=2 and unlocks chapter
             // index 1; level 23 unlocks index 2. Level 35 gives nextChapter=4, which exceeds
             // ChaptersAmount, so nothing changes.
-            bool chapter = (Level + 1) % 12 == 0;
-            if (chapter)
+            if ((Level + 1) % 12 == 0)
             {
                 int nextChapter = ((Level + 1) / 12)+1;
                 if (nextChapter <= ChaptersAmount && GameSaver.CurrentSave.UnlockedChapters < nextChapter - 1)
